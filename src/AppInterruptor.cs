@@ -1,0 +1,18 @@
+using System;
+
+namespace JavaLauncher
+{
+    /// <summary>
+    /// Exception used to stop the app, carrying the message as KeyMessage.
+    /// </summary>
+    public class AppInterruptor : Exception
+    {
+
+        public readonly string KeyMessage;
+
+        public AppInterruptor(string message) : base(message)
+        {
+            KeyMessage = message;
+        }
+    }
+}

@@ -1,0 +1,176 @@
+using log4net;
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Threading;
+
+namespace JavaLauncher
+{
+	/// <summary>
+	/// Downloads one URL to a file asynchronously and checks the SHA-256 when an expected hash is
+	/// given.
+	/// </summary>
+	public class FileDownloader : IDisposable, ICancellable
+	{
+		private static ILog LOGGER;
+
+		public readonly System.Uri InputUri;
+
+		public readonly FileInfo OutputFile;
+
+		public readonly string ExpectedHash;
+
+		private readonly WebClient WebClient;
+
+		public FileDownloaderCompleted Result
+		{
+			get;
+			private set;
+		}
+
+		static FileDownloader()
+		{
+			FileDownloader.LOGGER = LogManager.GetLogger(typeof(FileDownloader));
+		}
+
+		public FileDownloader(string url, string expectedHash, FileInfo destination)
+		{
+			if (string.IsNullOrEmpty(url))
+			{
+				throw new ArgumentException("null or empty", "url");
+			}
+			if (!System.Uri.TryCreate(url, UriKind.Absolute, out this.InputUri))
+			{
+				throw new ArgumentException(string.Concat("invalid: ", url), "url");
+			}
+			// Null means no expected hash; any other value must be a valid SHA-256 string.
+			if (expectedHash != null && !Sha256Hash.IsSha256Hash(expectedHash))
+			{
+				throw new ArgumentException(string.Concat("invalid: ", expectedHash), "expectedHash");
+			}
+			this.ExpectedHash = expectedHash;
+			FileInfo fileInfo = destination;
+			if (fileInfo == null)
+			{
+				throw new ArgumentNullException("destination");
+			}
+			this.OutputFile = fileInfo;
+			this.WebClient = new WebClient();
+			this.WebClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.WebClient_DownloadProgressChanged);
+			this.WebClient.DownloadFileCompleted += new AsyncCompletedEventHandler(this.WebClient_DownloadFileCompleted);
+		}
+
+		public void Cancel()
+		{
+			FileDownloader.LOGGER.Debug((object)"Cancelled async");
+			this.WebClient.CancelAsync();
+		}
+
+		private void CheckSha256()
+		{
+			string str = Sha256Hash.ComputeSha256Hash(this.OutputFile);
+			if (!Sha256Hash.CompareSha256(str, this.ExpectedHash))
+			{
+				throw new InvalidDataException(string.Concat("Invalid checksum. Expected: ", this.ExpectedHash, ", got: ", str));
+			}
+		}
+
+		public void Dispose()
+		{
+			FileDownloader.LOGGER.Debug((object)"Disposed");
+			this.WebClient.Dispose();
+		}
+
+		/// <summary>
+		/// Starts the download if idle, then polls once a second until a result is set; blocks
+		/// indefinitely if completion never arrives.
+		/// </summary>
+		public FileDownloaderCompleted Join()
+		{
+			if (!this.WebClient.IsBusy)
+			{
+				this.Start();
+			}
+			while (this.Result == null)
+			{
+				Thread.Sleep(1000);
+			}
+			return this.Result;
+		}
+
+		public void Start()
+		{
+			FileDownloader.LOGGER.Debug((object)string.Concat(new object[] { "File downloading started: ", this.InputUri, " -> ", this.OutputFile.FullName }));
+			if (this.WebClient.IsBusy)
+			{
+				throw new InvalidOperationException("WebClient is busy");
+			}
+			this.WebClient.DownloadFileAsync(this.InputUri, this.OutputFile.FullName);
+		}
+
+		private void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+		{
+			// The client is used for one download only; it is disposed as soon as that download
+			// finishes.
+			this.WebClient.Dispose();
+			Exception error = null;
+			// A cancelled download still reaches the branches below, and Completed is false either
+			// way.
+			if (e.Cancelled)
+			{
+				error = new OperationCanceledException();
+			}
+			if (e.Error == null)
+			{
+				try
+				{
+					this.CheckSha256();
+				}
+				catch (InvalidDataException invalidDataException)
+				{
+					error = invalidDataException;
+				}
+			}
+			else
+			{
+				error = e.Error;
+			}
+			// Subscribers are notified before Result is set, so Join returns only after the
+			// handlers have run.
+			FileDownloaderCompleted fileDownloaderCompleted = new FileDownloaderCompleted(e.Cancelled, error);
+			EventHandler<FileDownloaderCompleted> eventHandler = this.Completed;
+			if (eventHandler != null)
+			{
+				eventHandler(this, fileDownloaderCompleted);
+			}
+			this.Result = fileDownloaderCompleted;
+			if (fileDownloaderCompleted.Completed)
+			{
+				FileDownloader.LOGGER.Info((object)string.Concat(new object[] { "Downloaded successfully: ", this.InputUri, " -> ", this.OutputFile.FullName }));
+				return;
+			}
+			if (fileDownloaderCompleted.Cancelled)
+			{
+				FileDownloader.LOGGER.Info((object)string.Concat("Cancelled: ", this.InputUri));
+				return;
+			}
+			FileDownloader.LOGGER.Error((object)string.Concat(new object[] { "Failed to download: ", this.InputUri, " -> ", this.OutputFile.FullName }), fileDownloaderCompleted.Error);
+		}
+
+		private void WebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+		{
+			EventHandler<FileDownloaderProgressChanged> eventHandler = this.ProgressChanged;
+			if (eventHandler == null)
+			{
+				return;
+			}
+			eventHandler(this, new FileDownloaderProgressChanged(e.ProgressPercentage, e.BytesReceived, e.TotalBytesToReceive));
+		}
+
+		public event EventHandler<FileDownloaderCompleted> Completed;
+
+		public event EventHandler<FileDownloaderProgressChanged> ProgressChanged;
+	}
+}
