@@ -5,7 +5,7 @@ namespace JavaLauncher
     /// <summary>
     /// Exception used to stop the app, carrying the message as KeyMessage.
     /// </summary>
-    public class AppInterruptor : Exception
+    public class AppInterruptor : System.Exception
     {
 
         public readonly string KeyMessage;

@@ -98,9 +98,7 @@ namespace JavaLauncher
 			}
 			if (this.MLauncherFile != null)
 			{
-				// The forwarded name differs from the option name here ("--launcher" versus
-				// "mlauncher").
-				starter.AddArgument("--launcher", this.MLauncherFile);
+				starter.AddArgument("--mlauncher", this.MLauncherFile);
 			}
 			if (this.JreDir != null)
 			{

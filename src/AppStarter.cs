@@ -1,4 +1,7 @@
 using CommandLine;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Layout;
 using System;
 using System.Globalization;
 using System.IO;
@@ -16,6 +19,8 @@ namespace JavaLauncher
 	{
 		public static readonly Mutex InstanceMutex;
 
+		public static readonly string LogFile = Path.Combine(Path.GetTempPath(), "mlbootstrap.log");
+
 		public static AppOptions Options
 		{
 			get;
@@ -24,9 +29,12 @@ namespace JavaLauncher
 
 		static AppStarter()
 		{
-			// Requests initial ownership, so the first process already owns it; the WaitOne in
-			// Main then succeeds at once for that owner.
-			AppStarter.InstanceMutex = new Mutex(true, "ml-bootstrap");
+			// Registered here, before Main needs any library type, so the copy of the exe that the
+			// self-update runs alone loads them from its embedded resources.
+			AppDomain.CurrentDomain.AssemblyResolve += AppStarter.OnResolveAssembly;
+			// Created unowned: the WaitOne in Main takes it, and the ReleaseMutex there frees it,
+			// so an instance that waits for this one gets it once this one has exited.
+			AppStarter.InstanceMutex = new Mutex(false, "ml-bootstrap");
 		}
 
 		public AppStarter()
@@ -45,7 +53,7 @@ namespace JavaLauncher
 		/// For example, hash "ab12" gives "&lt;temp&gt;mlbootstrapab12"; GetTempPath already ends
 		/// with a separator.
 		/// </summary>
-		private static string GetHashedDir(string hash)
+		internal static string GetHashedDir(string hash)
 		{
 			return Path.GetTempPath() + "mlbootstrap" + hash;
 		}
@@ -74,6 +82,8 @@ namespace JavaLauncher
 			}
 			try
 			{
+				AppStarter.RemoveOldExeTemp();
+				AppStarter.ConfigureLog();
 				AppWpf.Main();
 			}
 			finally
@@ -109,6 +119,19 @@ namespace JavaLauncher
 			return null;
 		}
 
+		/// <summary>
+		/// Writes this run's log to LogFile, which SupportWindow shows.
+		/// </summary>
+		private static void ConfigureLog()
+		{
+			FileAppender appender = new FileAppender();
+			appender.File = AppStarter.LogFile;
+			appender.AppendToFile = false;
+			appender.Layout = new PatternLayout("%date %-5level %logger - %message%newline");
+			appender.ActivateOptions();
+			BasicConfigurator.Configure(appender);
+		}
+
 		private static void RemoveOldExeTemp()
 		{
 			if (AppStarter.Options.OldExe == null)
@@ -131,9 +154,9 @@ namespace JavaLauncher
 				{
 					Directory.Delete(hashedDir, true);
 				}
-				catch (Exception exception1)
+				catch (System.Exception exception1)
 				{
-					Exception exception = exception1;
+					System.Exception exception = exception1;
 					AppStarter.DebugInfo(exception.Message);
 					Thread.Sleep(1000);
 					continue;

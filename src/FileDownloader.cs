@@ -77,6 +77,29 @@ namespace JavaLauncher
 			}
 		}
 
+		/// <summary>
+		/// Tries the URLs in random order until one gives the file with the expected hash, and
+		/// returns the last outcome; a cancelled download ends the tries. Each downloader is handed
+		/// to started before it runs, to follow or cancel it.
+		/// </summary>
+		public static FileDownloaderCompleted DownloadAny(System.Uri[] urls, string expectedHash, FileInfo destination, Action<FileDownloader> started)
+		{
+			FileDownloaderCompleted result = null;
+			foreach (System.Uri url in Util.RandomizeArray(urls))
+			{
+				using (FileDownloader downloader = new FileDownloader(url.AbsoluteUri, expectedHash, destination))
+				{
+					started(downloader);
+					result = downloader.Join();
+				}
+				if (result.Completed || result.Cancelled)
+				{
+					break;
+				}
+			}
+			return result;
+		}
+
 		public void Dispose()
 		{
 			FileDownloader.LOGGER.Debug((object)"Disposed");
@@ -115,7 +138,7 @@ namespace JavaLauncher
 			// The client is used for one download only; it is disposed as soon as that download
 			// finishes.
 			this.WebClient.Dispose();
-			Exception error = null;
+			System.Exception error = null;
 			// A cancelled download still reaches the branches below, and Completed is false either
 			// way.
 			if (e.Cancelled)

@@ -11,9 +11,9 @@ namespace JavaLauncher
 
         public readonly bool Cancelled;
 
-        public readonly Exception Error;
+        public readonly System.Exception Error;
 
-		protected internal FileDownloaderCompleted(bool cancelled, Exception error)
+		protected internal FileDownloaderCompleted(bool cancelled, System.Exception error)
 		{
 			this.Cancelled = cancelled;
 			this.Error = error;

@@ -126,9 +126,9 @@ namespace JavaLauncher
 					{
 						localJavaMetum = LocalJavaMeta.Load(fileInfo);
 					}
-					catch (Exception exception1)
+					catch (System.Exception exception1)
 					{
-						Exception exception = exception1;
+						System.Exception exception = exception1;
 						JavaManager.LOGGER.Debug((object)(name + " skipped:"), exception);
 						this.ignoredFolders.Add(string.Concat(new string[] { name, " (meta.json: ", Util.ToString(exception), ")" }));
 						continue;
@@ -212,7 +212,7 @@ namespace JavaLauncher
 				return;
 			}
 			JavaManager.LOGGER.Debug((object)"Refreshing");
-			Exception error = null;
+			System.Exception error = null;
 			this.refreshing = true;
 			EventHandler<JavaManagerRefreshing> eventHandler = this.Refreshing;
 			if (eventHandler != null)
@@ -223,7 +223,7 @@ namespace JavaLauncher
 			{
 				this.DoRefresh();
 			}
-			catch (Exception exception1)
+			catch (System.Exception exception1)
 			{
 				error = exception1;
 			}

@@ -10,9 +10,9 @@ namespace JavaLauncher
 	{
 		public readonly ReadOnlyCollection<JavaMetaSync> JavaList;
 
-		public readonly Exception Error;
+		public readonly System.Exception Error;
 
-		protected internal JavaManagerRefreshed(ReadOnlyCollection<JavaMetaSync> syncList, Exception exception)
+		protected internal JavaManagerRefreshed(ReadOnlyCollection<JavaMetaSync> syncList, System.Exception exception)
 		{
 			this.JavaList = syncList;
 			this.Error = exception;

@@ -134,7 +134,7 @@ namespace JavaLauncher
 		/// Records the current stack trace in the exception's serialized state so that a later
 		/// rethrow keeps it.
 		/// </summary>
-		public static Exception PreserveStackTrace(Exception e)
+		public static System.Exception PreserveStackTrace(System.Exception e)
 		{
 			StreamingContext streamingContext = new StreamingContext(StreamingContextStates.CrossAppDomain);
 			ObjectManager objectManager = new ObjectManager(null, streamingContext);
@@ -170,7 +170,7 @@ namespace JavaLauncher
             return "";
 		}
 
-		public static string ToString(Exception e)
+		public static string ToString(System.Exception e)
 		{
 			if (e == null)
 			{
@@ -193,7 +193,7 @@ namespace JavaLauncher
 			{
 				File.OpenWrite(path).Close();
 			}
-			catch (Exception exception)
+			catch (System.Exception exception)
 			{
 				Util.LOGGER.Debug((object)("Cannot write into " + path), exception);
 				throw exception;

@@ -44,7 +44,7 @@ namespace JavaLauncher.DTO {
             //1. Download
             try {
                 content = DoFetchUnsigned(filePath, uri);
-            } catch(Exception e) {
+            } catch(System.Exception e) {
                 LOGGER.Error($"Failed to fetch{uri}", e);
                 throw Util.PreserveStackTrace(e);
             }
@@ -53,7 +53,7 @@ namespace JavaLauncher.DTO {
             UpdateMeta updateMeta;
             try {
                 updateMeta = JsonConvert.DeserializeObject<UpdateMeta>(content);
-            } catch(Exception e) {
+            } catch(System.Exception e) {
                 LOGGER.Error($"Failed to deserialize: {uri}");
                 // Logs the raw content so a manifest that fails to parse can be inspected.
                 LOGGER.Error($"Content: {content}");
