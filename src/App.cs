@@ -190,8 +190,11 @@ namespace JavaLauncher
 			starter.AddArgument(key, value);
 			options.PassArgumentsToStarter(starter);
 			starter.AsAdmin = asAdmin;
+			ProcessStartInfo info = starter.Build();
+			// The path as it is: a quoted FileName does not start under Mono.
+			info.FileName = exe;
 			LOGGER.Info("Restarting: " + starter.GetString(true));
-			Process.Start(starter.Build());
+			Process.Start(info);
 		}
 
 		/// <summary>

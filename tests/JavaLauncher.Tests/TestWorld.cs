@@ -30,6 +30,7 @@ namespace JavaLauncher.Tests
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "jltest-" + Guid.NewGuid().ToString("N"));
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         public readonly byte[] Launcher;
+        public string SlowFile;
         private HttpListener listener;
 
         public TestWorld(string launcherScript = "printf '%s\\n' '{\"type\":\"DISPOSE\"}'")
@@ -85,16 +86,28 @@ namespace JavaLauncher.Tests
                         return;
                     }
                     byte[] body;
-                    if (Files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out body))
+                    string name = context.Request.Url.AbsolutePath.TrimStart('/');
+                    try
                     {
-                        context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        if (name == SlowFile)
+                        {
+                            Thread.Sleep(3000);
+                        }
+                        if (Files.TryGetValue(name, out body))
+                        {
+                            context.Response.ContentLength64 = body.Length;
+                            context.Response.OutputStream.Write(body, 0, body.Length);
+                        }
+                        else
+                        {
+                            context.Response.StatusCode = 404;
+                        }
+                        context.Response.Close();
                     }
-                    else
+                    catch (System.Exception)
                     {
-                        context.Response.StatusCode = 404;
+                        // The client has gone, as a cancelled download does.
                     }
-                    context.Response.Close();
                 }
             }) { IsBackground = true }.Start();
             return this;
