@@ -49,11 +49,12 @@ exit 3";
                 Assert.Equal("Success", world.Run(new RecordingUI()).State.Message);
                 string release = Path.Combine(world.JreDir, "win64", "release");
                 string meta = Path.Combine(world.JreDir, "win64", "meta.json");
-                File.WriteAllText(release, "damaged");
                 File.WriteAllText(meta, File.ReadAllText(meta).Replace("17.0.1", "16"));
                 Assert.Equal("Success", world.Run(new RecordingUI()).State.Message);
-                Assert.Equal("JAVA_VERSION=17", File.ReadAllText(release));
                 Assert.Contains("17.0.1", File.ReadAllText(meta));
+                File.WriteAllText(release, "damaged");
+                Assert.Equal("Success", world.Run(new RecordingUI()).State.Message);
+                Assert.Equal("JAVA_VERSION=17", File.ReadAllText(release));
 
                 // Without update information the installed runtime serves, unless it is damaged.
                 world.Files.Remove("update.json");
