@@ -46,6 +46,16 @@ namespace JavaLauncher.Tests
         }
 
         [Fact]
+        public void ValuesAreEscapedForAWindowsCommandLine()
+        {
+            // Backslashes stay as they are, except those before a quote or before the closing
+            // quote that ProcessStarter adds.
+            Assert.Equal(@"C:\Program Files\x", CommandUtils.EncodeArgText(@"C:\Program Files\x"));
+            Assert.Equal(@"say \""hi\"" a\\\""b", CommandUtils.EncodeArgText(@"say ""hi"" a\""b"));
+            Assert.Equal(@"C:\dir\\", CommandUtils.EncodeArgText(@"C:\dir\"));
+        }
+
+        [Fact]
         public void ForwardedOptionsParseBackToTheSameOptions()
         {
             AppOptions options = new AppOptions();
