@@ -19,6 +19,7 @@ namespace JavaLauncher.Task {
         public readonly string Name;
 
         private volatile FileDownloader downloader;
+        private volatile bool cancelled;
 
         public event EventHandler<JavaInstallTaskStart> Started;
         public event EventHandler<FileDownloaderProgressChanged> ProgressChanged;
@@ -29,7 +30,12 @@ namespace JavaLauncher.Task {
             Name = name;
         }
 
+        /// <summary>
+        /// Cancels the running download; a Cancel that comes before the download has started
+        /// still stops the task before it unpacks.
+        /// </summary>
         public void Cancel() {
+            cancelled = true;
             FileDownloader running = downloader;
             if(running != null) {
                 running.Cancel();
@@ -72,7 +78,7 @@ namespace JavaLauncher.Task {
                 started.ProgressChanged += (sender, e) => ProgressChanged?.Invoke(this, e);
             });
             downloader = null;
-            if(result.Cancelled) {
+            if(cancelled || result.Cancelled) {
                 throw new AppInterruptedException();
             }
             if(!result.Completed) {
