@@ -169,12 +169,18 @@ namespace JavaLauncher
 				{
 					File.Copy(currentExe + ".config", copy + ".config", true);
 				}
-				App.Restart(options, copy, "--sourceExe", currentExe, !Util.IsWritable(currentExe));
+				App.Restart(options, copy, "--sourceExe", currentExe, false);
 				return true;
 			}
 			if (!Sha256Hash.CompareSha256(Sha256Hash.ComputeSha256Hash(new FileInfo(options.SourceExe)), Util.GetCurrentExeSha256()))
 			{
 				throw new AppException("SourceExeMismatch", options.SourceExe, "the source exe is not the one this copy was made from");
+			}
+			// Asked here, after the source has exited: Windows refuses to write a running exe.
+			if (!Util.IsWritable(options.SourceExe))
+			{
+				App.Restart(options, currentExe, "--sourceExe", options.SourceExe, true);
+				return true;
 			}
 			FileInfo download = new FileInfo(Path.GetTempFileName());
 			this.Download(updateMeta.bootstrap_win, download, "Updating", "bootstrap");

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,6 +26,17 @@ namespace JavaLauncher
 				HorizontalScrollBarVisibility = ScrollBarVisibility.Auto,
 				VerticalScrollBarVisibility = ScrollBarVisibility.Auto
 			};
+			this.Closing += SupportWindow_Closing;
+		}
+
+		/// <summary>
+		/// Hidden instead of closed, so that MainWindow can show the same instance again. Closing
+		/// the owner closes this window without raising Closing.
+		/// </summary>
+		private void SupportWindow_Closing(object sender, CancelEventArgs e)
+		{
+			e.Cancel = true;
+			this.Hide();
 		}
 
 		/// <summary>
