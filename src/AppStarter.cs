@@ -65,11 +65,11 @@ namespace JavaLauncher
 			AppStarter.DebugInfo("hi!");
 			// The file is read first so that command-line arguments, parsed after, win on
 			// conflict. It is split on single spaces, so quoted values with spaces are split
-			// apart.
+			// apart; the line break that ends the file is not part of the last value.
 			if (File.Exists("ml.pbargs"))
 			{
 				AppStarter.DebugInfo("parsing ml.pbargs");
-				Parser.Default.ParseArguments(File.ReadAllText("ml.pbargs").Split(new char[] { ' ' }), AppStarter.Options);
+				Parser.Default.ParseArguments(File.ReadAllText("ml.pbargs").TrimEnd().Split(new char[] { ' ' }), AppStarter.Options);
 			}
 			AppStarter.DebugInfo("parsing arguments");
 			Parser.Default.ParseArguments(args, AppStarter.Options);

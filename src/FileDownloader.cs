@@ -24,6 +24,8 @@ namespace JavaLauncher
 
 		private readonly WebClient WebClient;
 
+		private bool started;
+
 		public FileDownloaderCompleted Result
 		{
 			get;
@@ -70,6 +72,10 @@ namespace JavaLauncher
 
 		private void CheckSha256()
 		{
+			if (this.ExpectedHash == null)
+			{
+				return;
+			}
 			string str = Sha256Hash.ComputeSha256Hash(this.OutputFile);
 			if (!Sha256Hash.CompareSha256(str, this.ExpectedHash))
 			{
@@ -107,12 +113,12 @@ namespace JavaLauncher
 		}
 
 		/// <summary>
-		/// Starts the download if idle, then polls once a second until a result is set; blocks
-		/// indefinitely if completion never arrives.
+		/// Starts the download unless Start has, then polls once a second until a result is set;
+		/// blocks indefinitely if completion never arrives.
 		/// </summary>
 		public FileDownloaderCompleted Join()
 		{
-			if (!this.WebClient.IsBusy)
+			if (!this.started)
 			{
 				this.Start();
 			}
@@ -131,6 +137,7 @@ namespace JavaLauncher
 				throw new InvalidOperationException("WebClient is busy");
 			}
 			this.WebClient.DownloadFileAsync(this.InputUri, this.OutputFile.FullName);
+			this.started = true;
 		}
 
 		private void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -151,9 +158,9 @@ namespace JavaLauncher
 				{
 					this.CheckSha256();
 				}
-				catch (InvalidDataException invalidDataException)
+				catch (System.Exception exception)
 				{
-					error = invalidDataException;
+					error = exception;
 				}
 			}
 			else

@@ -213,14 +213,14 @@ namespace JavaLauncher
 			}
 			JavaManager.LOGGER.Debug((object)"Refreshing");
 			System.Exception error = null;
-			this.refreshing = true;
-			EventHandler<JavaManagerRefreshing> eventHandler = this.Refreshing;
-			if (eventHandler != null)
-			{
-				eventHandler(this, new JavaManagerRefreshing());
-			}
 			try
 			{
+				this.refreshing = true;
+				EventHandler<JavaManagerRefreshing> eventHandler = this.Refreshing;
+				if (eventHandler != null)
+				{
+					eventHandler(this, new JavaManagerRefreshing());
+				}
 				this.DoRefresh();
 			}
 			catch (System.Exception exception1)

@@ -63,9 +63,8 @@ namespace JavaLauncher
                 {
                     ((ValidatableJson)(object)obj).Validate();
                 }
-                // OpenWrite does not truncate: if the new JSON is shorter than the old file,
-                // trailing bytes of the old content remain.
-                using (var stream = file.OpenWrite())
+                // Create truncates an existing file, so no bytes of a longer old content remain.
+                using (var stream = file.Create())
                 using (var writer = new StreamWriter(stream, Encoding.UTF8))
                 {
                     new JsonSerializer().Serialize(writer, obj, typeof(T));

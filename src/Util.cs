@@ -196,7 +196,7 @@ namespace JavaLauncher
 			catch (System.Exception exception)
 			{
 				Util.LOGGER.Debug((object)("Cannot write into " + path), exception);
-				throw exception;
+				throw;
 			}
 		}
 	}

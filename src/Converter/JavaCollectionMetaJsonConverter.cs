@@ -34,9 +34,8 @@ namespace JavaLauncher.Converter {
         }
 
         public override void WriteJson(JsonWriter writer, JavaCollectionMeta value, JsonSerializer serializer) {
-            // Writes the dictionary, so the output is an object keyed by name rather than the
-            // array this converter reads.
-            JToken.FromObject(value.list, serializer).WriteTo(writer);
+            // Writes the entries as the array this converter reads.
+            JToken.FromObject(value.list.Values, serializer).WriteTo(writer);
         }
 
     }

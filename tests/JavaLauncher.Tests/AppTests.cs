@@ -135,6 +135,26 @@ exit 3";
             }
         }
 
+        [Fact]
+        public void DownloaderWithoutAHashDownloadsOnce()
+        {
+            using (TestWorld world = new TestWorld().Serve())
+            using (FileDownloader downloader = new FileDownloader(new Uri(TestWorld.UpdateUrl, "mlauncher.jar").AbsoluteUri, null, new FileInfo(Path.Combine(world.Dir, "copy.jar"))))
+            {
+                int completed = 0;
+                downloader.Completed += (sender, e) => completed++;
+                downloader.Start();
+                while (downloader.Result == null)
+                {
+                    Thread.Sleep(20);
+                }
+
+                Assert.True(downloader.Join().Completed);
+                Thread.Sleep(1000);
+                Assert.Equal(1, completed);
+            }
+        }
+
         private static void AssertEnds(string message, string appendMessage, App app)
         {
             Assert.Equal(message, app.State.Message);

@@ -1,5 +1,8 @@
+using JavaLauncher.DTO;
 using JavaLauncher.Exception;
 using JavaLauncher.Task;
+using Newtonsoft.Json.Linq;
+using System;
 using System.IO;
 using Xunit;
 
@@ -42,6 +45,12 @@ namespace JavaLauncher.Tests
                 Assert.False(manager.GetByName("win64").IsInstalled());
                 AppException missing = Assert.Throws<AppException>(() => manager.GetRemoveTask("win64").Execute());
                 Assert.Equal("CannotUninstallJre", missing.LocaleKey);
+
+                // Saved over a longer meta.json, the new one replaces it as a whole.
+                FileInfo meta = new FileInfo(Path.Combine(world.Dir, "meta.json"));
+                new LocalJavaMeta { name = "win64", version = "16.0.2-older" }.Save(meta);
+                new LocalJavaMeta { name = "win64", version = "17" }.Save(meta);
+                Assert.Equal("17", (string)JObject.Parse(File.ReadAllText(meta.FullName))["version"]);
             }
         }
 
@@ -61,6 +70,20 @@ namespace JavaLauncher.Tests
                 Assert.Equal("win64", e.AppendMessage);
                 Assert.False(Directory.Exists(Path.Combine(world.JreDir, "win64")));
             }
+        }
+
+        [Fact]
+        public void AFailingRefreshingSubscriberEndsTheRefresh()
+        {
+            JavaManager manager = new JavaManager(new DirectoryInfo(Path.GetTempPath()), null);
+            manager.Refreshing += (sender, e) => { throw new InvalidOperationException("subscriber"); };
+            System.Exception error = null;
+            manager.Refreshed += (sender, e) => error = e.Error;
+
+            manager.Refresh();
+
+            Assert.Equal("subscriber", error.Message);
+            Assert.False(manager.IsRefreshing());
         }
     }
 }
