@@ -112,7 +112,7 @@ namespace JavaLauncher
 				if (manifestResourceStream != null)
 				{
 					byte[] numArray = new byte[checked((int)manifestResourceStream.Length)];
-					manifestResourceStream.Read(numArray, 0, (int)numArray.Length);
+					manifestResourceStream.Read(numArray, 0, numArray.Length);
 					return Assembly.Load(numArray);
 				}
 			}

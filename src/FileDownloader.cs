@@ -66,7 +66,7 @@ namespace JavaLauncher
 
 		public void Cancel()
 		{
-			FileDownloader.LOGGER.Debug((object)"Cancelled async");
+			FileDownloader.LOGGER.Debug("Cancelled async");
 			this.WebClient.CancelAsync();
 		}
 
@@ -108,7 +108,7 @@ namespace JavaLauncher
 
 		public void Dispose()
 		{
-			FileDownloader.LOGGER.Debug((object)"Disposed");
+			FileDownloader.LOGGER.Debug("Disposed");
 			this.WebClient.Dispose();
 		}
 
@@ -131,7 +131,7 @@ namespace JavaLauncher
 
 		public void Start()
 		{
-			FileDownloader.LOGGER.Debug((object)string.Concat(new object[] { "File downloading started: ", this.InputUri, " -> ", this.OutputFile.FullName }));
+			FileDownloader.LOGGER.Debug(string.Concat(new object[] { "File downloading started: ", this.InputUri, " -> ", this.OutputFile.FullName }));
 			if (this.WebClient.IsBusy)
 			{
 				throw new InvalidOperationException("WebClient is busy");
@@ -178,15 +178,15 @@ namespace JavaLauncher
 			this.Result = fileDownloaderCompleted;
 			if (fileDownloaderCompleted.Completed)
 			{
-				FileDownloader.LOGGER.Info((object)string.Concat(new object[] { "Downloaded successfully: ", this.InputUri, " -> ", this.OutputFile.FullName }));
+				FileDownloader.LOGGER.Info(string.Concat(new object[] { "Downloaded successfully: ", this.InputUri, " -> ", this.OutputFile.FullName }));
 				return;
 			}
 			if (fileDownloaderCompleted.Cancelled)
 			{
-				FileDownloader.LOGGER.Info((object)string.Concat("Cancelled: ", this.InputUri));
+				FileDownloader.LOGGER.Info(string.Concat("Cancelled: ", this.InputUri));
 				return;
 			}
-			FileDownloader.LOGGER.Error((object)string.Concat(new object[] { "Failed to download: ", this.InputUri, " -> ", this.OutputFile.FullName }), fileDownloaderCompleted.Error);
+			FileDownloader.LOGGER.Error(string.Concat(new object[] { "Failed to download: ", this.InputUri, " -> ", this.OutputFile.FullName }), fileDownloaderCompleted.Error);
 		}
 
 		private void WebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)

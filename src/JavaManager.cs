@@ -65,10 +65,10 @@ namespace JavaLauncher
 
 		private void DoAppendRemote(Dictionary<string, JavaMetaSync> dict)
 		{
-			JavaManager.LOGGER.Debug((object)"Appending remote");
+			JavaManager.LOGGER.Debug("Appending remote");
 			if (this.UpdateMeta == null)
 			{
-				JavaManager.LOGGER.Debug((object)"... skipped, no remote data");
+				JavaManager.LOGGER.Debug("... skipped, no remote data");
 				return;
 			}
 			foreach (KeyValuePair<string, RemoteJavaMeta> value in this.UpdateMeta.java.list)
@@ -78,24 +78,24 @@ namespace JavaLauncher
 				// remote-only.
 				if (!dict.ContainsKey(remoteJavaMetum.name))
 				{
-					JavaManager.LOGGER.Debug((object)("Added: " + remoteJavaMetum.name));
+					JavaManager.LOGGER.Debug("Added: " + remoteJavaMetum.name);
 					dict[remoteJavaMetum.name] = new JavaMetaSync(remoteJavaMetum);
 				}
 				else
 				{
-					JavaManager.LOGGER.Debug((object)("Updated: " + remoteJavaMetum.name));
+					JavaManager.LOGGER.Debug("Updated: " + remoteJavaMetum.name);
 					dict[remoteJavaMetum.name].SetRemote(remoteJavaMetum);
 				}
 			}
-			JavaManager.LOGGER.Debug((object)"Done appending remote");
+			JavaManager.LOGGER.Debug("Done appending remote");
 		}
 
 		private void DoRefresh()
 		{
-			JavaManager.LOGGER.Debug((object)"Clearing list");
+			JavaManager.LOGGER.Debug("Clearing list");
 			// The list is emptied first, so it stays empty if the refresh fails partway.
 			this.list.Clear();
-			JavaManager.LOGGER.Debug((object)"Clearing ignored folders");
+			JavaManager.LOGGER.Debug("Clearing ignored folders");
 			this.ignoredFolders.Clear();
 			Dictionary<string, JavaMetaSync> strs = new Dictionary<string, JavaMetaSync>();
 			if (Util.DirExists(this.Dir))
@@ -108,19 +108,19 @@ namespace JavaLauncher
 
 		private void DoRefreshLocally(Dictionary<string, JavaMetaSync> dict)
 		{
-			JavaManager.LOGGER.Debug((object)("Refreshing locally in " + this.Dir.FullName));
+			JavaManager.LOGGER.Debug("Refreshing locally in " + this.Dir.FullName);
 			DirectoryInfo[] directories = this.Dir.GetDirectories();
-			for (int i = 0; i < (int)directories.Length; i++)
+			for (int i = 0; i < directories.Length; i++)
 			{
 				DirectoryInfo directoryInfo = directories[i];
 				string name = directoryInfo.Name;
-				JavaManager.LOGGER.Debug((object)("Directory: " + name));
+				JavaManager.LOGGER.Debug("Directory: " + name);
 				string str = directoryInfo.FullName;
 				char directorySeparatorChar = Path.DirectorySeparatorChar;
 				FileInfo fileInfo = new FileInfo(string.Concat(str, directorySeparatorChar.ToString(), "meta.json"));
 				if (Util.FileExists(fileInfo))
 				{
-					JavaManager.LOGGER.Debug((object)("Reading: " + fileInfo.FullName));
+					JavaManager.LOGGER.Debug("Reading: " + fileInfo.FullName);
 					LocalJavaMeta localJavaMetum;
 					try
 					{
@@ -129,7 +129,7 @@ namespace JavaLauncher
 					catch (System.Exception exception1)
 					{
 						System.Exception exception = exception1;
-						JavaManager.LOGGER.Debug((object)(name + " skipped:"), exception);
+						JavaManager.LOGGER.Debug(name + " skipped:", exception);
 						this.ignoredFolders.Add(string.Concat(new string[] { name, " (meta.json: ", Util.ToString(exception), ")" }));
 						continue;
 					}
@@ -137,22 +137,22 @@ namespace JavaLauncher
 					// otherwise it is listed as ignored.
 					if (directoryInfo.Name.Equals(localJavaMetum.name))
 					{
-						JavaManager.LOGGER.Debug((object)("Added: " + name));
+						JavaManager.LOGGER.Debug("Added: " + name);
 						dict[localJavaMetum.name] = new JavaMetaSync(localJavaMetum);
 					}
 					else
 					{
-						JavaManager.LOGGER.Debug((object)(name + " skipped due to name mismatch. Got: \"" + localJavaMetum.name + "\""));
+						JavaManager.LOGGER.Debug(name + " skipped due to name mismatch. Got: \"" + localJavaMetum.name + "\"");
 						this.ignoredFolders.Add(string.Concat(name, " (name mismatch: ", localJavaMetum.name, ")"));
 					}
 				}
 				else
 				{
-					JavaManager.LOGGER.Debug((object)(name + " skipped: meta.json not found"));
+					JavaManager.LOGGER.Debug(name + " skipped: meta.json not found");
 					this.ignoredFolders.Add(string.Concat(name, "(meta.json not found)"));
 				}
 			}
-			JavaManager.LOGGER.Debug((object)"Refreshed locally");
+			JavaManager.LOGGER.Debug("Refreshed locally");
 		}
 
 		public JavaMetaSync GetByName(string name)
@@ -211,7 +211,7 @@ namespace JavaLauncher
 			{
 				return;
 			}
-			JavaManager.LOGGER.Debug((object)"Refreshing");
+			JavaManager.LOGGER.Debug("Refreshing");
 			System.Exception error = null;
 			try
 			{
@@ -243,19 +243,19 @@ namespace JavaLauncher
 
 		protected internal void ReleaseLock()
 		{
-			JavaManager.LOGGER.Debug((object)string.Concat("#", Thread.CurrentThread.ManagedThreadId, " released the lock"));
+			JavaManager.LOGGER.Debug(string.Concat("#", Thread.CurrentThread.ManagedThreadId, " released the lock"));
 			Monitor.Exit(this.workLock);
 		}
 
 		private bool TryAcquireLock(string purpose)
 		{
-			JavaManager.LOGGER.Debug((object)string.Concat(new object[] { "#", Thread.CurrentThread.ManagedThreadId, " tries to acquire the lock to ", purpose }));
+			JavaManager.LOGGER.Debug(string.Concat(new object[] { "#", Thread.CurrentThread.ManagedThreadId, " tries to acquire the lock to ", purpose }));
 			if (Monitor.TryEnter(this.workLock))
 			{
-				JavaManager.LOGGER.Debug((object)string.Concat("#", Thread.CurrentThread.ManagedThreadId, " acquired the lock"));
+				JavaManager.LOGGER.Debug(string.Concat("#", Thread.CurrentThread.ManagedThreadId, " acquired the lock"));
 				return true;
 			}
-			JavaManager.LOGGER.Debug((object)string.Concat("#", Thread.CurrentThread.ManagedThreadId, " failed to acquire the lock"));
+			JavaManager.LOGGER.Debug(string.Concat("#", Thread.CurrentThread.ManagedThreadId, " failed to acquire the lock"));
 			return false;
 		}
 

@@ -35,7 +35,7 @@ namespace JavaLauncher
                 // here instead of later at use.
                 if (result is ValidatableJson)
                 {
-                    ((ValidatableJson)(object)result).Validate();
+                    ((ValidatableJson)result).Validate();
                 }
                 return result;
             }
@@ -61,7 +61,7 @@ namespace JavaLauncher
                 // file untouched.
                 if (obj is ValidatableJson)
                 {
-                    ((ValidatableJson)(object)obj).Validate();
+                    ((ValidatableJson)obj).Validate();
                 }
                 // Create truncates an existing file, so no bytes of a longer old content remain.
                 using (var stream = file.Create())

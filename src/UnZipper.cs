@@ -42,7 +42,7 @@ namespace JavaLauncher
 			{
 				throw new ArgumentNullException("output");
 			}
-			UnZipper.LOGGER.Debug((object)("Unzipping: " + input.FullName + " -> " + output.FullName));
+			UnZipper.LOGGER.Debug("Unzipping: " + input.FullName + " -> " + output.FullName);
 			if (!Util.FileExists(input))
 			{
 				throw new FileNotFoundException(input.ToString());
@@ -82,14 +82,14 @@ namespace JavaLauncher
 					if (fileName != string.Empty)
 					{
 						string str1 = UnZipper.ResolveEntryPath(str, zipEntry.Name);
-						UnZipper.LOGGER.Debug((object)("Unpacking: " + str1));
+						UnZipper.LOGGER.Debug("Unpacking: " + str1);
 						using (FileStream fileStream = File.Create(str1))
 						{
 							int count = 2048;
 							byte[] numArray = new byte[2048];
 							while (true)
 							{
-								count = zipInputStream.Read(numArray, 0, (int)numArray.Length);
+								count = zipInputStream.Read(numArray, 0, numArray.Length);
 								if (count <= 0)
 								{
 									break;
@@ -106,7 +106,7 @@ namespace JavaLauncher
 					}
 				}
 			}
-			UnZipper.LOGGER.Debug((object)"Unzipping done");
+			UnZipper.LOGGER.Debug("Unzipping done");
 		}
 
 		/// <summary>

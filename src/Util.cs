@@ -35,7 +35,7 @@ namespace JavaLauncher
 			byte[] numArray = new byte[16384];
 			while (true)
 			{
-				int num = input.Read(numArray, 0, (int)numArray.Length);
+				int num = input.Read(numArray, 0, numArray.Length);
 				int num1 = num;
 				if (num <= 0)
 				{
@@ -63,7 +63,7 @@ namespace JavaLauncher
 			if (CurrentExe == null)
 			{
 				CurrentExe = Process.GetCurrentProcess().MainModule.FileName;
-				Util.LOGGER.Debug((object)("current exe: " + CurrentExe));
+				Util.LOGGER.Debug("current exe: " + CurrentExe);
 			}
 			return CurrentExe;
 		}
@@ -76,7 +76,7 @@ namespace JavaLauncher
 			if (currentExeSha256 == null)
 			{
 				currentExeSha256 = Sha256Hash.ComputeSha256Hash(new FileInfo(Util.GetCurrentExe()));
-				Util.LOGGER.Debug((object)("current exe sha256: " + currentExeSha256));
+				Util.LOGGER.Debug("current exe sha256: " + currentExeSha256);
 			}
 			return currentExeSha256;
 		}
@@ -126,7 +126,7 @@ namespace JavaLauncher
 			{
 				return;
 			}
-			Util.LOGGER.Debug((object)("Making dir: " + directoryInfo.FullName));
+			Util.LOGGER.Debug("Making dir: " + directoryInfo.FullName);
 			directoryInfo.Create();
 		}
 
@@ -151,7 +151,7 @@ namespace JavaLauncher
 		/// </summary>
 		public static T[] RandomizeArray<T>(T[] array)
 		{
-			int length = (int)array.Length;
+			int length = array.Length;
 			T[] tArray = new T[length];
 			array.CopyTo(tArray, 0);
 			while (length > 1)
@@ -176,7 +176,7 @@ namespace JavaLauncher
 			{
 				return "(Null Exception)";
 			}
-			return string.Concat(((object)e).GetType(), (e.Message != null ? ": " + e.Message : ""));
+			return string.Concat(e.GetType(), (e.Message != null ? ": " + e.Message : ""));
 		}
 
 		/// <summary>
@@ -195,7 +195,7 @@ namespace JavaLauncher
 			}
 			catch (System.Exception exception)
 			{
-				Util.LOGGER.Debug((object)("Cannot write into " + path), exception);
+				Util.LOGGER.Debug("Cannot write into " + path, exception);
 				throw;
 			}
 		}
