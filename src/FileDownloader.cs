@@ -131,7 +131,7 @@ namespace JavaLauncher
 
 		public void Start()
 		{
-			FileDownloader.LOGGER.Debug(string.Concat(new object[] { "File downloading started: ", this.InputUri, " -> ", this.OutputFile.FullName }));
+			FileDownloader.LOGGER.Debug("File downloading started: " + this.InputUri + " -> " + this.OutputFile.FullName);
 			if (this.WebClient.IsBusy)
 			{
 				throw new InvalidOperationException("WebClient is busy");
@@ -178,7 +178,7 @@ namespace JavaLauncher
 			this.Result = fileDownloaderCompleted;
 			if (fileDownloaderCompleted.Completed)
 			{
-				FileDownloader.LOGGER.Info(string.Concat(new object[] { "Downloaded successfully: ", this.InputUri, " -> ", this.OutputFile.FullName }));
+				FileDownloader.LOGGER.Info("Downloaded successfully: " + this.InputUri + " -> " + this.OutputFile.FullName);
 				return;
 			}
 			if (fileDownloaderCompleted.Cancelled)
@@ -186,7 +186,7 @@ namespace JavaLauncher
 				FileDownloader.LOGGER.Info(string.Concat("Cancelled: ", this.InputUri));
 				return;
 			}
-			FileDownloader.LOGGER.Error(string.Concat(new object[] { "Failed to download: ", this.InputUri, " -> ", this.OutputFile.FullName }), fileDownloaderCompleted.Error);
+			FileDownloader.LOGGER.Error("Failed to download: " + this.InputUri + " -> " + this.OutputFile.FullName, fileDownloaderCompleted.Error);
 		}
 
 		private void WebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)

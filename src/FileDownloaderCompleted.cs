@@ -17,7 +17,7 @@ namespace JavaLauncher
 		{
 			this.Cancelled = cancelled;
 			this.Error = error;
-			this.Completed = (cancelled ? false : error == null);
+			this.Completed = !cancelled && error == null;
 		}
 	}
 }

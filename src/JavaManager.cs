@@ -130,7 +130,7 @@ namespace JavaLauncher
 					{
 						System.Exception exception = exception1;
 						JavaManager.LOGGER.Debug(name + " skipped:", exception);
-						this.ignoredFolders.Add(string.Concat(new string[] { name, " (meta.json: ", Util.ToString(exception), ")" }));
+						this.ignoredFolders.Add(name + " (meta.json: " + Util.ToString(exception) + ")");
 						continue;
 					}
 					// A folder counts only when its name equals the name inside its meta.json;
@@ -249,7 +249,7 @@ namespace JavaLauncher
 
 		private bool TryAcquireLock(string purpose)
 		{
-			JavaManager.LOGGER.Debug(string.Concat(new object[] { "#", Thread.CurrentThread.ManagedThreadId, " tries to acquire the lock to ", purpose }));
+			JavaManager.LOGGER.Debug("#" + Thread.CurrentThread.ManagedThreadId + " tries to acquire the lock to " + purpose);
 			if (Monitor.TryEnter(this.workLock))
 			{
 				JavaManager.LOGGER.Debug(string.Concat("#", Thread.CurrentThread.ManagedThreadId, " acquired the lock"));

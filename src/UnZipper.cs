@@ -85,7 +85,7 @@ namespace JavaLauncher
 						UnZipper.LOGGER.Debug("Unpacking: " + str1);
 						using (FileStream fileStream = File.Create(str1))
 						{
-							int count = 2048;
+							int count;
 							byte[] numArray = new byte[2048];
 							while (true)
 							{
