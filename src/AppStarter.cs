@@ -154,9 +154,8 @@ namespace JavaLauncher
 				{
 					Directory.Delete(hashedDir, true);
 				}
-				catch (System.Exception exception1)
+				catch (System.Exception exception)
 				{
-					System.Exception exception = exception1;
 					AppStarter.DebugInfo(exception.Message);
 					Thread.Sleep(1000);
 					continue;

@@ -53,12 +53,11 @@ namespace JavaLauncher
 				throw new ArgumentException(string.Concat("invalid: ", expectedHash), "expectedHash");
 			}
 			this.ExpectedHash = expectedHash;
-			FileInfo fileInfo = destination;
-			if (fileInfo == null)
+			if (destination == null)
 			{
 				throw new ArgumentNullException("destination");
 			}
-			this.OutputFile = fileInfo;
+			this.OutputFile = destination;
 			this.WebClient = new WebClient();
 			this.WebClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.WebClient_DownloadProgressChanged);
 			this.WebClient.DownloadFileCompleted += new AsyncCompletedEventHandler(this.WebClient_DownloadFileCompleted);

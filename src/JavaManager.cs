@@ -40,12 +40,11 @@ namespace JavaLauncher
 
 		public JavaManager(DirectoryInfo directory, JavaLauncher.DTO.UpdateMeta updateMeta)
 		{
-			DirectoryInfo directoryInfo = directory;
-			if (directoryInfo == null)
+			if (directory == null)
 			{
 				throw new ArgumentNullException("directory");
 			}
-			this.Dir = directoryInfo;
+			this.Dir = directory;
 			this.UpdateMeta = updateMeta;
 			// Read-only views over the live lists, so readers see changes made by a refresh.
 			this.List = this.list.AsReadOnly();
@@ -115,9 +114,7 @@ namespace JavaLauncher
 				DirectoryInfo directoryInfo = directories[i];
 				string name = directoryInfo.Name;
 				JavaManager.LOGGER.Debug("Directory: " + name);
-				string str = directoryInfo.FullName;
-				char directorySeparatorChar = Path.DirectorySeparatorChar;
-				FileInfo fileInfo = new FileInfo(string.Concat(str, directorySeparatorChar.ToString(), "meta.json"));
+				FileInfo fileInfo = new FileInfo(directoryInfo.FullName + Path.DirectorySeparatorChar + "meta.json");
 				if (Util.FileExists(fileInfo))
 				{
 					JavaManager.LOGGER.Debug("Reading: " + fileInfo.FullName);
@@ -126,9 +123,8 @@ namespace JavaLauncher
 					{
 						localJavaMetum = LocalJavaMeta.Load(fileInfo);
 					}
-					catch (System.Exception exception1)
+					catch (System.Exception exception)
 					{
-						System.Exception exception = exception1;
 						JavaManager.LOGGER.Debug(name + " skipped:", exception);
 						this.ignoredFolders.Add(name + " (meta.json: " + Util.ToString(exception) + ")");
 						continue;
@@ -223,9 +219,9 @@ namespace JavaLauncher
 				}
 				this.DoRefresh();
 			}
-			catch (System.Exception exception1)
+			catch (System.Exception exception)
 			{
-				error = exception1;
+				error = exception;
 			}
 			finally
 			{

@@ -43,22 +43,20 @@ namespace JavaLauncher
         /// </summary>
         public JavaMetaSync(LocalJavaMeta localJavaMeta)
         {
-            LocalJavaMeta temp = localJavaMeta;
-            if (temp == null)
+            if (localJavaMeta == null)
             {
                 throw new ArgumentNullException("localJavaMeta");
             }
-            Local = temp;
+            Local = localJavaMeta;
         }
 
         public JavaMetaSync(RemoteJavaMeta remoteJavaMeta)
         {
-            RemoteJavaMeta temp = remoteJavaMeta;
-            if (temp == null)
+            if (remoteJavaMeta == null)
             {
                 throw new ArgumentNullException("remoteJavaMeta");
             }
-            Remote = temp;
+            Remote = remoteJavaMeta;
         }
 
         public bool HasRemote()

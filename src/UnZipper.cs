@@ -54,18 +54,15 @@ namespace JavaLauncher
 				throw new InvalidOperationException("directory not empty");
 			}
 			output.Create();
-			string fullName = output.FullName;
-			char directorySeparatorChar = Path.DirectorySeparatorChar;
 			// The trailing separator makes the prefix check in ResolveEntryPath reject sibling
 			// paths such as "out2" when the base is "out".
-			string str = string.Concat(fullName, directorySeparatorChar.ToString());
+			string str = output.FullName + Path.DirectorySeparatorChar;
 			using (ZipInputStream zipInputStream = new ZipInputStream(input.OpenRead()))
 			{
 				while (true)
 				{
-					ZipEntry nextEntry = zipInputStream.GetNextEntry();
-					ZipEntry zipEntry = nextEntry;
-					if (nextEntry == null)
+					ZipEntry zipEntry = zipInputStream.GetNextEntry();
+					if (zipEntry == null)
 					{
 						break;
 					}

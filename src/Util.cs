@@ -36,12 +36,11 @@ namespace JavaLauncher
 			while (true)
 			{
 				int num = input.Read(numArray, 0, numArray.Length);
-				int num1 = num;
 				if (num <= 0)
 				{
 					break;
 				}
-				output.Write(numArray, 0, num1);
+				output.Write(numArray, 0, num);
 			}
 		}
 
@@ -102,17 +101,15 @@ namespace JavaLauncher
 		/// </summary>
 		public static bool IsWritable(string path)
 		{
-			bool flag;
 			try
 			{
 				Util.TryWrite(path);
-				flag = true;
+				return true;
 			}
 			catch
 			{
-				flag = false;
+				return false;
 			}
-			return flag;
 		}
 
 		/// <summary>

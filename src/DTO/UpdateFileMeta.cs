@@ -30,10 +30,9 @@ namespace JavaLauncher.DTO {
             if(string.IsNullOrEmpty(bootstrapMeta.checksum)) throw new ArgumentException("checksum");
             if(!Sha256Hash.IsSha256Hash(bootstrapMeta.checksum)) throw new ArgumentException("not a sha256 hash");
             if(bootstrapMeta.version == null) throw new ArgumentNullException("version");
-            var bootstrapMetaUrl = bootstrapMeta.url;
-            if(bootstrapMetaUrl == null) throw new ArgumentNullException("url");
-            if(bootstrapMetaUrl.Length == 0) throw new ArgumentException("url list empty");
-            foreach(var u in bootstrapMetaUrl) {
+            if(bootstrapMeta.url == null) throw new ArgumentNullException("url");
+            if(bootstrapMeta.url.Length == 0) throw new ArgumentException("url list empty");
+            foreach(var u in bootstrapMeta.url) {
                 if(u == null) throw new ArgumentNullException("invalid url in url list");
             }
         }
