@@ -102,18 +102,18 @@ namespace JavaLauncher
 		{
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
 			AssemblyName assemblyName = new AssemblyName(args.Name);
-			string str = string.Concat(assemblyName.Name, ".dll");
+			string resourceName = string.Concat(assemblyName.Name, ".dll");
 			if (!assemblyName.CultureInfo.Equals(CultureInfo.InvariantCulture))
 			{
-				str = string.Format("{0}\\{1}", assemblyName.CultureInfo, str);
+				resourceName = string.Format("{0}\\{1}", assemblyName.CultureInfo, resourceName);
 			}
-			using (Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(str))
+			using (Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(resourceName))
 			{
 				if (manifestResourceStream != null)
 				{
-					byte[] numArray = new byte[checked((int)manifestResourceStream.Length)];
-					manifestResourceStream.Read(numArray, 0, numArray.Length);
-					return Assembly.Load(numArray);
+					byte[] bytes = new byte[checked((int)manifestResourceStream.Length)];
+					manifestResourceStream.Read(bytes, 0, bytes.Length);
+					return Assembly.Load(bytes);
 				}
 			}
 			return null;

@@ -75,10 +75,10 @@ namespace JavaLauncher
 			{
 				return;
 			}
-			string str = Sha256Hash.ComputeSha256Hash(this.OutputFile);
-			if (!Sha256Hash.CompareSha256(str, this.ExpectedHash))
+			string actualHash = Sha256Hash.ComputeSha256Hash(this.OutputFile);
+			if (!Sha256Hash.CompareSha256(actualHash, this.ExpectedHash))
 			{
-				throw new InvalidDataException(string.Concat("Invalid checksum. Expected: ", this.ExpectedHash, ", got: ", str));
+				throw new InvalidDataException(string.Concat("Invalid checksum. Expected: ", this.ExpectedHash, ", got: ", actualHash));
 			}
 		}
 

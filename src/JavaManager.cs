@@ -72,18 +72,18 @@ namespace JavaLauncher
 			}
 			foreach (KeyValuePair<string, RemoteJavaMeta> value in this.UpdateMeta.java.list)
 			{
-				RemoteJavaMeta remoteJavaMetum = value.Value;
+				RemoteJavaMeta remoteJavaMeta = value.Value;
 				// A remote entry with a local match updates it; otherwise it is added as
 				// remote-only.
-				if (!dict.ContainsKey(remoteJavaMetum.name))
+				if (!dict.ContainsKey(remoteJavaMeta.name))
 				{
-					JavaManager.LOGGER.Debug("Added: " + remoteJavaMetum.name);
-					dict[remoteJavaMetum.name] = new JavaMetaSync(remoteJavaMetum);
+					JavaManager.LOGGER.Debug("Added: " + remoteJavaMeta.name);
+					dict[remoteJavaMeta.name] = new JavaMetaSync(remoteJavaMeta);
 				}
 				else
 				{
-					JavaManager.LOGGER.Debug("Updated: " + remoteJavaMetum.name);
-					dict[remoteJavaMetum.name].SetRemote(remoteJavaMetum);
+					JavaManager.LOGGER.Debug("Updated: " + remoteJavaMeta.name);
+					dict[remoteJavaMeta.name].SetRemote(remoteJavaMeta);
 				}
 			}
 			JavaManager.LOGGER.Debug("Done appending remote");
@@ -96,13 +96,13 @@ namespace JavaLauncher
 			this.list.Clear();
 			JavaManager.LOGGER.Debug("Clearing ignored folders");
 			this.ignoredFolders.Clear();
-			Dictionary<string, JavaMetaSync> strs = new Dictionary<string, JavaMetaSync>();
+			Dictionary<string, JavaMetaSync> dict = new Dictionary<string, JavaMetaSync>();
 			if (Util.DirExists(this.Dir))
 			{
-				this.DoRefreshLocally(strs);
+				this.DoRefreshLocally(dict);
 			}
-			this.DoAppendRemote(strs);
-			this.list.AddRange(strs.Values);
+			this.DoAppendRemote(dict);
+			this.list.AddRange(dict.Values);
 		}
 
 		private void DoRefreshLocally(Dictionary<string, JavaMetaSync> dict)
@@ -118,10 +118,10 @@ namespace JavaLauncher
 				if (Util.FileExists(fileInfo))
 				{
 					JavaManager.LOGGER.Debug("Reading: " + fileInfo.FullName);
-					LocalJavaMeta localJavaMetum;
+					LocalJavaMeta localJavaMeta;
 					try
 					{
-						localJavaMetum = LocalJavaMeta.Load(fileInfo);
+						localJavaMeta = LocalJavaMeta.Load(fileInfo);
 					}
 					catch (System.Exception exception)
 					{
@@ -131,15 +131,15 @@ namespace JavaLauncher
 					}
 					// A folder counts only when its name equals the name inside its meta.json;
 					// otherwise it is listed as ignored.
-					if (directoryInfo.Name.Equals(localJavaMetum.name))
+					if (directoryInfo.Name.Equals(localJavaMeta.name))
 					{
 						JavaManager.LOGGER.Debug("Added: " + name);
-						dict[localJavaMetum.name] = new JavaMetaSync(localJavaMetum);
+						dict[localJavaMeta.name] = new JavaMetaSync(localJavaMeta);
 					}
 					else
 					{
-						JavaManager.LOGGER.Debug(name + " skipped due to name mismatch. Got: \"" + localJavaMetum.name + "\"");
-						this.ignoredFolders.Add(string.Concat(name, " (name mismatch: ", localJavaMetum.name, ")"));
+						JavaManager.LOGGER.Debug(name + " skipped due to name mismatch. Got: \"" + localJavaMeta.name + "\"");
+						this.ignoredFolders.Add(string.Concat(name, " (name mismatch: ", localJavaMeta.name, ")"));
 					}
 				}
 				else
@@ -226,12 +226,12 @@ namespace JavaLauncher
 			finally
 			{
 				this.refreshing = false;
-				EventHandler<JavaManagerRefreshed> eventHandler1 = this.Refreshed;
-				if (eventHandler1 != null)
+				EventHandler<JavaManagerRefreshed> refreshedHandler = this.Refreshed;
+				if (refreshedHandler != null)
 				{
 					// Raised even on failure, with the error and whatever the list holds at that
 					// point.
-					eventHandler1(this, new JavaManagerRefreshed(this.List, error));
+					refreshedHandler(this, new JavaManagerRefreshed(this.List, error));
 				}
 				this.ReleaseLock();
 			}

@@ -56,7 +56,7 @@ namespace JavaLauncher
 			output.Create();
 			// The trailing separator makes the prefix check in ResolveEntryPath reject sibling
 			// paths such as "out2" when the base is "out".
-			string str = output.FullName + Path.DirectorySeparatorChar;
+			string baseDir = output.FullName + Path.DirectorySeparatorChar;
 			using (ZipInputStream zipInputStream = new ZipInputStream(input.OpenRead()))
 			{
 				while (true)
@@ -72,26 +72,26 @@ namespace JavaLauncher
 					// here, so files never land in a missing folder.
 					if (directoryName.Length > 0)
 					{
-						Directory.CreateDirectory(UnZipper.ResolveEntryPath(str, directoryName));
+						Directory.CreateDirectory(UnZipper.ResolveEntryPath(baseDir, directoryName));
 					}
 					// Entries ending in a separator have an empty file name and only produce
 					// folders.
 					if (fileName != string.Empty)
 					{
-						string str1 = UnZipper.ResolveEntryPath(str, zipEntry.Name);
-						UnZipper.LOGGER.Debug("Unpacking: " + str1);
-						using (FileStream fileStream = File.Create(str1))
+						string entryPath = UnZipper.ResolveEntryPath(baseDir, zipEntry.Name);
+						UnZipper.LOGGER.Debug("Unpacking: " + entryPath);
+						using (FileStream fileStream = File.Create(entryPath))
 						{
 							int count;
-							byte[] numArray = new byte[2048];
+							byte[] buffer = new byte[2048];
 							while (true)
 							{
-								count = zipInputStream.Read(numArray, 0, numArray.Length);
+								count = zipInputStream.Read(buffer, 0, buffer.Length);
 								if (count <= 0)
 								{
 									break;
 								}
-								fileStream.Write(numArray, 0, count);
+								fileStream.Write(buffer, 0, count);
 							}
 						}
 						// The listener is called once per written file, after it is closed, with

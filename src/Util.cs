@@ -32,15 +32,15 @@ namespace JavaLauncher
 
 		public static void CopyTo(Stream input, Stream output)
 		{
-			byte[] numArray = new byte[16384];
+			byte[] buffer = new byte[16384];
 			while (true)
 			{
-				int num = input.Read(numArray, 0, numArray.Length);
-				if (num <= 0)
+				int count = input.Read(buffer, 0, buffer.Length);
+				if (count <= 0)
 				{
 					break;
 				}
-				output.Write(numArray, 0, num);
+				output.Write(buffer, 0, count);
 			}
 		}
 
@@ -149,17 +149,17 @@ namespace JavaLauncher
 		public static T[] RandomizeArray<T>(T[] array)
 		{
 			int length = array.Length;
-			T[] tArray = new T[length];
-			array.CopyTo(tArray, 0);
+			T[] copy = new T[length];
+			array.CopyTo(copy, 0);
 			while (length > 1)
 			{
-				int num = random.Next(length);
+				int index = random.Next(length);
 				length--;
-				T item = tArray[length];
-				tArray[length] = tArray[num];
-				tArray[num] = item;
+				T item = copy[length];
+				copy[length] = copy[index];
+				copy[index] = item;
 			}
-			return tArray;
+			return copy;
 		}
 
 		public static string RandomString(int length)
